@@ -40,10 +40,9 @@ namespace MultipleInsertSample
 
 		string connectionString = "database=localhost; integrated security=SSPI; initial catalog=NorthWind";
 		/// <summary>
-		/// The empty Oracle connection string must be filled in before the ODP.NET button can
-		/// connect.
+		/// The Oracle user that the setup creates; its schema holds Person and sp_InsertByODPNET.
 		/// </summary>
-		string oracleConnectionString = "";
+		string oracleConnectionString = "User Id=person; Password=person; Data Source=localhost";
 		public PersonData()
 		{
 			//
@@ -350,9 +349,7 @@ namespace MultipleInsertSample
 			// so every array bound below must hold exactly this many items.
 			objCommand.ArrayBindCount = arrPersonId.Length;
 			
-			// The ids are 32-bit ints but the parameter is typed Int16, so an id outside
-			// -32768..32767 will not fit.
-			objCommand.Parameters.Add("@PersonId", OracleDbType.Int16);
+			objCommand.Parameters.Add("@PersonId", OracleDbType.Int32);
 			objCommand.Parameters[0].Value = arrPersonId;
 			// Each name is bound with a size of 100, which caps every element of the array.
 			objCommand.Parameters.Add("@PersonName", OracleDbType.Varchar2, 100);
