@@ -243,14 +243,13 @@ namespace MultipleInsertSample
 			// AddWithValue sends the trimmed id as a string, leaving the conversion to the column
 			// type to the server.
 			objCommand.Parameters.AddWithValue("@PersonId1", @txtPersonId1.Text.Trim());
-			// Unlike the XML and Oracle paths, names are sent untrimmed here.
-			objCommand.Parameters.AddWithValue("@PersonName1", @txtPersonName1.Text);
+			objCommand.Parameters.AddWithValue("@PersonName1", @txtPersonName1.Text.Trim());
 			objCommand.Parameters.AddWithValue("@PersonId2", @txtPersonId2.Text.Trim());
-			objCommand.Parameters.AddWithValue("@PersonName2", @txtPersonName2.Text);
+			objCommand.Parameters.AddWithValue("@PersonName2", @txtPersonName2.Text.Trim());
 			objCommand.Parameters.AddWithValue("@PersonId3", @txtPersonId3.Text.Trim());
-			objCommand.Parameters.AddWithValue("@PersonName3", @txtPersonName3.Text);
+			objCommand.Parameters.AddWithValue("@PersonName3", @txtPersonName3.Text.Trim());
 			objCommand.Parameters.AddWithValue("@PersonId4", @txtPersonId4.Text.Trim());
-			objCommand.Parameters.AddWithValue("@PersonName4", @txtPersonName4.Text);
+			objCommand.Parameters.AddWithValue("@PersonName4", @txtPersonName4.Text.Trim());
 			objConnection.Open();
 			// All four inserts run as one batch, so the count is the sum over the statements, 4
 			// when every insert succeeds.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -11,11 +12,13 @@ namespace MultipleInsertSample.Tests
 	// Each test runs a job as a user does: the form as Main builds it, entries typed, a button clicked.
 	public class PersonDataTests
 	{
+		const string NorthWind = "Server=127.0.0.1; User ID=root; Database=NorthWind";
 		const string Oracle = "Server=127.0.0.1; User ID=person; Password=person; Database=person";
 		static readonly string[] Entries = { "1", " AA ", "2", "BB", "3", "CC", "40000", "DD" };
 
 		public PersonDataTests()
 		{
+			Rows(NorthWind, "TRUNCATE TABLE Person");
 			Rows(Oracle, "TRUNCATE TABLE Person");
 		}
 
@@ -59,6 +62,8 @@ namespace MultipleInsertSample.Tests
 		}
 
 		[Theory]
+		[InlineData("btnInsertByJoiningQueries", NorthWind)]
+		[InlineData("btnInsertByXMLInput", NorthWind)]
 		[InlineData("btnOracleODPNET", Oracle)]
 		public void InsertJobStoresTheFourTrimmedEntries(string button, string database)
 		{
@@ -71,6 +76,14 @@ namespace MultipleInsertSample.Tests
 		{
 			Assert.Throws<FormatException>(() => Click("btnOracleODPNET", "x"));
 			Assert.Equal("", Rows(Oracle));
+		}
+
+		[Fact]
+		public void BatchJobPassesServerRefusalOfNonNumericId()
+		{
+			var error = Assert.Throws<SqlException>(() => Click("btnInsertByJoiningQueries", "x"));
+			Assert.Contains("Incorrect integer value: 'x'", error.Message);
+			Assert.Equal("", Rows(NorthWind));
 		}
 	}
 }
