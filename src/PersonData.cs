@@ -176,6 +176,7 @@ namespace MultipleInsertSample
 			this.btnTruncate.Size = new System.Drawing.Size(192, 23);
 			this.btnTruncate.TabIndex = 10;
 			this.btnTruncate.Text = "Truncate Table and Start Over ";
+			this.btnTruncate.Click += new System.EventHandler(this.btnTruncate_Click);
 			// 
 			// btnInsertByXMLInput
 			// 
@@ -359,6 +360,15 @@ namespace MultipleInsertSample
 			objConnection.Close();
 
 			MessageBox.Show("Number of records affected : " + insertedRecords.ToString());
+		}
+
+		private void btnTruncate_Click(object sender, System.EventArgs e)
+		{
+			SqlConnection objConnection = new SqlConnection(connectionString);
+			SqlCommand objCommand = new SqlCommand("TRUNCATE TABLE Person", objConnection);
+			objConnection.Open();
+			objCommand.ExecuteNonQuery();
+			objConnection.Close();
 		}
 
 	}

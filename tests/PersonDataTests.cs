@@ -85,5 +85,13 @@ namespace MultipleInsertSample.Tests
 			Assert.Contains("Incorrect integer value: 'x'", error.Message);
 			Assert.Equal("", Rows(NorthWind));
 		}
+
+		[Fact]
+		public void TruncateEmptiesPerson()
+		{
+			Click("btnInsertByJoiningQueries", Entries);
+			Assert.Null(Click("btnTruncate"));
+			Assert.Equal("", Rows(NorthWind));
+		}
 	}
 }
