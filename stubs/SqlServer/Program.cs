@@ -38,30 +38,49 @@ namespace SqlServer
 				while ((message = Read(stream, out type)) != null)
 				{
 					var reply = new BinaryWriter(new MemoryStream(), Encoding.Unicode);
-					if (type == 0x12)
-						// PRELOGIN answer: VERSION at 11 (6 bytes), ENCRYPTION at 17 (1 byte: not supported)
-						reply.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 2 });
-					else if (type == 0x10)
+					try
 					{
-						string database = Encoding.Unicode.GetString(message, BitConverter.ToUInt16(message, 68), 2 * BitConverter.ToUInt16(message, 70));
-						connection = new MySqlConnection(new MySqlConnectionStringBuilder {
-							Server = "127.0.0.1", UserID = "root", Database = database }.ConnectionString);
-						connection.Open();
-						EnvChange(reply, 1, database, "master");
-						reply.Write(new byte[] { 0xE3, 8, 0, 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 });
-						reply.Write((byte)0xAD);
-						reply.Write((short)(1 + 4 + 1 + 2 * 10 + 4));
-						reply.Write(new byte[] { 1, 0x74, 0, 0, 4 });
-						BVarchar(reply, "SQL Server");
-						reply.Write(new byte[] { 16, 0, 0, 0 });
-						EnvChange(reply, 4, "4096", "4096");
-						Done(reply, 0xFD, 0, 0);
+						if (type == 0x12)
+							// PRELOGIN answer: VERSION at 11 (6 bytes), ENCRYPTION at 17 (1 byte: not supported)
+							reply.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 2 });
+						else if (type == 0x10)
+						{
+							string database = Encoding.Unicode.GetString(message, BitConverter.ToUInt16(message, 68), 2 * BitConverter.ToUInt16(message, 70));
+							connection = new MySqlConnection(new MySqlConnectionStringBuilder {
+								Server = "127.0.0.1", UserID = "root", Database = database }.ConnectionString);
+							connection.Open();
+							EnvChange(reply, 1, database, "master");
+							reply.Write(new byte[] { 0xE3, 8, 0, 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 });
+							reply.Write((byte)0xAD);
+							reply.Write((short)(1 + 4 + 1 + 2 * 10 + 4));
+							reply.Write(new byte[] { 1, 0x74, 0, 0, 4 });
+							BVarchar(reply, "SQL Server");
+							reply.Write(new byte[] { 16, 0, 0, 0 });
+							EnvChange(reply, 4, "4096", "4096");
+							Done(reply, 0xFD, 0, 0);
+						}
+						else if (type == 0x01 || type == 0x03)
+							Execute(connection, message, type == 0x03, reply);
 					}
-					else if (type == 0x01 || type == 0x03)
-						Execute(connection, message, type == 0x03, reply);
+					catch (MySqlException e)
+					{
+						reply.Write((byte)0xAA);
+						reply.Write((short)(4 + 1 + 1 + 2 + 2 * e.Message.Length + 1 + 1 + 4));
+						reply.Write(e.Number);
+						reply.Write(new byte[] { 1, 16 });
+						reply.Write((short)e.Message.Length);
+						reply.Write(e.Message.ToCharArray());
+						reply.Write((short)0);
+						reply.Write(0);
+						Done(reply, 0xFD, 0x02, 0);
+					}
 					if (reply.BaseStream.Length > 0)
 						Write(stream, ((MemoryStream)reply.BaseStream).ToArray());
 				}
+			}
+			catch (IOException)
+			{
+				// the client is gone
 			}
 			finally
 			{
@@ -72,7 +91,7 @@ namespace SqlServer
 
 		/// <summary>
 		/// Runs a SQL batch, or an RPC of sp_executesql or a named procedure, on MariaDB and writes
-		/// the DONE tokens with its row count, or an ERROR token with its message.
+		/// the DONE tokens with its row count.
 		/// </summary>
 		static void Execute(MySqlConnection connection, byte[] message, bool rpc, BinaryWriter reply)
 		{
@@ -111,31 +130,16 @@ namespace SqlServer
 				for (int i = first; i < names.Count; i++)
 					command.Parameters.AddWithValue(names[i], values[i]);
 			}
-			try
+			int rows = command.ExecuteNonQuery();
+			if (rpc)
 			{
-				int rows = command.ExecuteNonQuery();
-				if (rpc)
-				{
-					Done(reply, 0xFF, 0x10, rows);
-					reply.Write((byte)0x79);
-					reply.Write(0);
-					Done(reply, 0xFE, 0, 0);
-				}
-				else
-					Done(reply, 0xFD, 0x10, rows);
-			}
-			catch (MySqlException e)
-			{
-				reply.Write((byte)0xAA);
-				reply.Write((short)(4 + 1 + 1 + 2 + 2 * e.Message.Length + 1 + 1 + 4));
-				reply.Write(e.Number);
-				reply.Write(new byte[] { 1, 16 });
-				reply.Write((short)e.Message.Length);
-				reply.Write(e.Message.ToCharArray());
-				reply.Write((short)0);
+				Done(reply, 0xFF, 0x10, rows);
+				reply.Write((byte)0x79);
 				reply.Write(0);
-				Done(reply, 0xFD, 0x02, 0);
+				Done(reply, 0xFE, 0, 0);
 			}
+			else
+				Done(reply, 0xFD, 0x10, rows);
 		}
 
 		static void EnvChange(BinaryWriter reply, byte type, string value, string old)
