@@ -44,35 +44,13 @@ namespace SqlServer
 							// PRELOGIN answer: VERSION at 11 (6 bytes), ENCRYPTION at 17 (1 byte: not supported)
 							reply.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 2 });
 						else if (type == 0x10)
-						{
-							string database = Encoding.Unicode.GetString(message, BitConverter.ToUInt16(message, 68), 2 * BitConverter.ToUInt16(message, 70));
-							connection = new MySqlConnection(new MySqlConnectionStringBuilder {
-								Server = "127.0.0.1", UserID = "root", Database = database }.ConnectionString);
-							connection.Open();
-							EnvChange(reply, 1, database, "master");
-							reply.Write(new byte[] { 0xE3, 8, 0, 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 });
-							reply.Write((byte)0xAD);
-							reply.Write((short)(1 + 4 + 1 + 2 * 10 + 4));
-							reply.Write(new byte[] { 1, 0x74, 0, 0, 4 });
-							BVarchar(reply, "SQL Server");
-							reply.Write(new byte[] { 16, 0, 0, 0 });
-							EnvChange(reply, 4, "4096", "4096");
-							Done(reply, 0xFD, 0, 0);
-						}
+							connection = Login(message, reply);
 						else if (type == 0x01 || type == 0x03)
 							Execute(connection, message, type == 0x03, reply);
 					}
 					catch (MySqlException e)
 					{
-						reply.Write((byte)0xAA);
-						reply.Write((short)(4 + 1 + 1 + 2 + 2 * e.Message.Length + 1 + 1 + 4));
-						reply.Write(e.Number);
-						reply.Write(new byte[] { 1, 16 });
-						reply.Write((short)e.Message.Length);
-						reply.Write(e.Message.ToCharArray());
-						reply.Write((short)0);
-						reply.Write(0);
-						Done(reply, 0xFD, 0x02, 0);
+						Error(reply, e);
 					}
 					if (reply.BaseStream.Length > 0)
 						Write(stream, ((MemoryStream)reply.BaseStream).ToArray());
@@ -87,6 +65,28 @@ namespace SqlServer
 				connection?.Close();
 				client.Close();
 			}
+		}
+
+		/// <summary>
+		/// Opens a MariaDB connection to the database that the LOGIN7 record names and writes the
+		/// login answer; the Kerberos token is not checked.
+		/// </summary>
+		static MySqlConnection Login(byte[] message, BinaryWriter reply)
+		{
+			string database = Encoding.Unicode.GetString(message, BitConverter.ToUInt16(message, 68), 2 * BitConverter.ToUInt16(message, 70));
+			var connection = new MySqlConnection(new MySqlConnectionStringBuilder {
+				Server = "127.0.0.1", UserID = "root", Database = database }.ConnectionString);
+			connection.Open();
+			EnvChange(reply, 1, database, "master");
+			reply.Write(new byte[] { 0xE3, 8, 0, 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 });
+			reply.Write((byte)0xAD);
+			reply.Write((short)(1 + 4 + 1 + 2 * 10 + 4));
+			reply.Write(new byte[] { 1, 0x74, 0, 0, 4 });
+			BVarchar(reply, "SQL Server");
+			reply.Write(new byte[] { 16, 0, 0, 0 });
+			EnvChange(reply, 4, "4096", "4096");
+			Done(reply, 0xFD, 0, 0);
+			return connection;
 		}
 
 		/// <summary>
@@ -140,6 +140,19 @@ namespace SqlServer
 			}
 			else
 				Done(reply, 0xFD, 0x10, rows);
+		}
+
+		static void Error(BinaryWriter reply, MySqlException e)
+		{
+			reply.Write((byte)0xAA);
+			reply.Write((short)(4 + 1 + 1 + 2 + 2 * e.Message.Length + 1 + 1 + 4));
+			reply.Write(e.Number);
+			reply.Write(new byte[] { 1, 16 });
+			reply.Write((short)e.Message.Length);
+			reply.Write(e.Message.ToCharArray());
+			reply.Write((short)0);
+			reply.Write(0);
+			Done(reply, 0xFD, 0x02, 0);
 		}
 
 		static void EnvChange(BinaryWriter reply, byte type, string value, string old)
