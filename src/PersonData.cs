@@ -254,9 +254,15 @@ namespace MultipleInsertSample
 			objConnection.Open();
 			// All four inserts run as one batch, so the count is the sum over the statements, 4
 			// when every insert succeeds.
-			int insertedRecords = objCommand.ExecuteNonQuery();
-			// Close is skipped if ExecuteNonQuery throws, leaving the connection open.
-			objConnection.Close();
+			int insertedRecords;
+			try
+			{
+				insertedRecords = objCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				objConnection.Close();
+			}
 
 			MessageBox.Show("Number of records affected : " + insertedRecords.ToString());
 		}
@@ -322,8 +328,15 @@ namespace MultipleInsertSample
 			objCommand.Parameters.Add("@strXML", SqlDbType.VarChar, 4000);
 			objCommand.Parameters[0].Value = strXml;
 			objConnection.Open();
-			int insertedRecords = objCommand.ExecuteNonQuery();
-			objConnection.Close();
+			int insertedRecords;
+			try
+			{
+				insertedRecords = objCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				objConnection.Close();
+			}
 
 			MessageBox.Show("Number of records affected : " + insertedRecords.ToString());
 		}
@@ -356,8 +369,15 @@ namespace MultipleInsertSample
 			objCommand.Parameters[1].Value = arrPersonName;
 
 			objConnection.Open();
-			int insertedRecords = objCommand.ExecuteNonQuery();
-			objConnection.Close();
+			int insertedRecords;
+			try
+			{
+				insertedRecords = objCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				objConnection.Close();
+			}
 
 			MessageBox.Show("Number of records affected : " + insertedRecords.ToString());
 		}
@@ -367,8 +387,14 @@ namespace MultipleInsertSample
 			SqlConnection objConnection = new SqlConnection(connectionString);
 			SqlCommand objCommand = new SqlCommand("TRUNCATE TABLE Person", objConnection);
 			objConnection.Open();
-			objCommand.ExecuteNonQuery();
-			objConnection.Close();
+			try
+			{
+				objCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				objConnection.Close();
+			}
 		}
 
 	}

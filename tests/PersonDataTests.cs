@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
 using MySqlConnector;
@@ -48,6 +49,15 @@ namespace MultipleInsertSample.Tests
 			}
 		}
 
+		/// <summary>
+		/// The connections open to the SQL Server stand-in.
+		/// </summary>
+		static int Sessions()
+		{
+			return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+				.Count(connection => connection.RemoteEndPoint.Port == 1433 && connection.State == TcpState.Established);
+		}
+
 		static string Rows(string database, string sql = "SELECT PersonId, PersonName FROM Person ORDER BY PersonId")
 		{
 			using (var connection = new MySqlConnection(database))
@@ -78,12 +88,20 @@ namespace MultipleInsertSample.Tests
 			Assert.Equal("", Rows(Oracle));
 		}
 
-		[Fact]
-		public void BatchJobPassesServerRefusalOfNonNumericId()
+		[Theory]
+		[InlineData("btnInsertByJoiningQueries", "x", 2, "Incorrect integer value: 'x'")]
+		[InlineData("btnInsertByXMLInput", "1", 101, "Data too long for column 'PersonName'")]
+		public void SqlServerJobPassesServerRefusalAndFreesItsConnection(string button, string id, int nameLength, string message)
 		{
-			var error = Assert.Throws<SqlException>(() => Click("btnInsertByJoiningQueries", "x"));
-			Assert.Contains("Incorrect integer value: 'x'", error.Message);
+			// From an empty pool, so that no connection of an earlier test is handed out again.
+			SqlConnection.ClearAllPools();
+			var error = Assert.Throws<SqlException>(() => Click(button, id, new string('A', nameLength)));
+			Assert.Contains(message, error.Message);
 			Assert.Equal("", Rows(NorthWind));
+			// A refused call gives its connection back to the pool, so the next one opens no new session.
+			int sessions = Sessions();
+			Assert.Throws<SqlException>(() => Click(button, id, new string('A', nameLength)));
+			Assert.Equal(sessions, Sessions());
 		}
 
 		[Fact]
