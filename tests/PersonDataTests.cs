@@ -95,12 +95,13 @@ namespace MultipleInsertSample.Tests
 		{
 			// From an empty pool, so that no connection of an earlier test is handed out again.
 			SqlConnection.ClearAllPools();
-			var error = Assert.Throws<SqlException>(() => Click(button, id, new string('A', nameLength)));
+			string[] entries = { id, new string('A', nameLength) };
+			var error = Assert.Throws<SqlException>(() => Click(button, entries));
 			Assert.Contains(message, error.Message);
 			Assert.Equal("", Rows(NorthWind));
 			// A refused call gives its connection back to the pool, so the next one opens no new session.
 			int sessions = Sessions();
-			Assert.Throws<SqlException>(() => Click(button, id, new string('A', nameLength)));
+			Assert.Throws<SqlException>(() => Click(button, entries));
 			Assert.Equal(sessions, Sessions());
 		}
 
