@@ -9,7 +9,7 @@ using MySqlConnector;
 
 namespace Oracle.DataAccess.Client
 {
-	public enum OracleDbType { Int16, Int32, Varchar2 }
+	public enum OracleDbType { Int32, Varchar2 }
 
 	public class OracleConnection
 	{
@@ -52,7 +52,7 @@ namespace Oracle.DataAccess.Client
 	public class OracleCommand
 	{
 		// The .NET type each OracleDbType takes, in the enum's order.
-		static readonly Type[] types = { typeof(short), typeof(int), typeof(string) };
+		static readonly Type[] types = { typeof(int), typeof(string) };
 		readonly string procedure;
 		readonly OracleConnection connection;
 
